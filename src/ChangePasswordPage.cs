@@ -1,0 +1,146 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Android;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using System.Net.Http.Headers;
+
+namespace epass
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ChangePasswordPage : ContentPage
+    {
+        String login;
+        String toolString = "";
+
+        public ChangePasswordPage(String toolItem, string login, string userName)
+        {
+            InitializeComponent();
+            Global.page = "change";
+            NavigationPage.SetHasBackButton(this, false);
+            NavigationPage.SetHasNavigationBar(this, false);
+
+            toolString = toolItem;
+
+            EntryPassword1.Text = String.Empty;
+            EntryPassword2.Text = String.Empty;
+
+            if (login != null)
+                this.login = login;
+            else
+                this.login = svc.BackgroundObject.user.Login;
+
+            ToolNameIP.Text = toolString;
+
+            if (userName != null)
+                userNameIP.Text += userName + " (" + login + ")";
+            else
+                userNameIP.Text += svc.BackgroundObject.user.Name + " (" + svc.BackgroundObject.user.Login + ")";
+                        
+            if (Global.auxClientApple.ToLower().Equals("demo") && !Global.ipPrefix.ToLower().Contains("midenex"))
+            {
+                logo.IsVisible = false;
+            }
+        }
+
+        async Task BtnChangePassword_Clicked(object sender, EventArgs args)
+        {
+            actInd.IsRunning = true;
+            BtnResetPassword.IsEnabled = false;
+
+            await ValidatePassword();
+
+            actInd.IsRunning = false;
+            BtnResetPassword.IsEnabled = true;
+        }
+
+        private async Task ValidatePassword()
+        {
+            String password = "";
+            String[] str1;
+            String values = "-1";
+
+            string[] stringSeparators = new string[] { " " };
+
+            string toDisplay = "";
+
+            toDisplay = "ERROR: NO FUE POSIBLE REALIZAR EL RESETEO DE LA APLICACION";
+
+            if (EntryPassword1 != null && EntryPassword1.ToString() != String.Empty && EntryPassword1.Text.Length > 0 && !(EntryPassword1.ToString().Equals("")))
+            {
+                if (EntryPassword2 != null && EntryPassword2.ToString() != String.Empty && EntryPassword2.Text.Length > 0 && !(EntryPassword2.ToString().Equals("")))
+                {
+                    if (EntryPassword1.Text.Equals(EntryPassword2.Text))
+                    {
+                        HttpRequestMessage request = new HttpRequestMessage();
+                        request.RequestUri = new Uri(Global.ipPrefix + "/updatePassword/set.jsp?password1=" + Uri.EscapeDataString(EntryPassword1.Text) + "&password2=" + Uri.EscapeDataString(EntryPassword2.Text) + "&toolLogin=" + Uri.EscapeDataString(login ?? "") + "&tool=" + Uri.EscapeDataString(toolString ?? "") + "&login=WEBSERVICE_LOGIN_PLACEHOLDER&webserviceLogin=WEBSERVICE_LOGIN_PLACEHOLDER&password=WEBSERVICE_PASSWORD_PLACEHOLDER&webservicePassword=WEBSERVICE_PASSWORD_PLACEHOLDER");
+                        request.Method = HttpMethod.Get;
+                        request.Headers.Add("Accept", "application/json");
+
+                        System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient(new HttpClientHandler());
+                        httpClient.Timeout = TimeSpan.FromSeconds(60);
+
+                        var response = await httpClient.SendAsync(request);
+
+                        if (response.StatusCode.ToString() == HttpStatusCode.OK.ToString())
+                        {
+                            var content = response.Content;
+                            var data = await content.ReadAsStringAsync();
+                            string data2 = data;
+
+                            data2 = data2.Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
+                            data2 = data2.Replace(" \n", "");
+                            data2 = data2.Replace("\n", "");
+
+                            if (data2.Contains(" ") && !data2.Contains("-1"))
+                            {
+                                str1 = data2.Split(stringSeparators, StringSplitOptions.None);
+                                password = str1[0];
+                                values = str1[1];
+
+                                toDisplay = "La contraseña fue modificada correctamente.";
+                            }
+                            else
+                            {
+                                values = data2;
+
+                                toDisplay = "La contraseña fue modificada correctamente.";
+                            }
+
+                            await Navigation.PushModalAsync(new ResetPasswordPage(toolString, svc.BackgroundObject.user.Login, svc.BackgroundObject.user.Name, toDisplay, password, values));
+                        }
+                        else
+                        {
+                            DisplayAlert("Error", "Se recomienda chequear los requerimientos de contraseña. Cantidad de caracteres, caracteres especiales, etc.", "OK");
+                        }
+                    }
+                    else
+                        DisplayAlert("Error", "Las contraseñas no coinciden.", "OK");
+                }
+                else
+                    DisplayAlert("Error", "Campo de 'Repetir nueva contraseña' vacío.", "OK");
+            }
+            else
+                DisplayAlert("Error", "Campo de 'Nueva contraseña' vacío.", "OK");
+            
+        }
+
+        protected async Task ExitClicked(object sender, EventArgs args)
+        {
+            bool exit = false;
+            bool answerExit = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿áuro que desea hacerlo?", "OK", "cancel");
+            exit = answerExit;
+
+            if (exit)
+            {
+                await Navigation.PushModalAsync(new MainPage());
+            }
+        }
+
+    }
+}
