@@ -48,7 +48,7 @@ namespace epass
             }
         }
 
-        async Task BtnChangePassword_Clicked(object sender, EventArgs args)
+        async void BtnChangePassword_Clicked(object sender, EventArgs args)
         {
             actInd.IsRunning = true;
             BtnResetPassword.IsEnabled = false;
@@ -130,7 +130,7 @@ namespace epass
             
         }
 
-        protected async Task ExitClicked(object sender, EventArgs args)
+        protected async void ExitClicked(object sender, EventArgs args)
         {
             bool exit = false;
             bool answerExit = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿áuro que desea hacerlo?", "OK", "cancel");

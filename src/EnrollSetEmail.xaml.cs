@@ -42,7 +42,7 @@ namespace epass
 
         }
 
-        protected async Task ExitClicked(object sender, EventArgs args)
+        protected async void ExitClicked(object sender, EventArgs args)
         {
             Boolean action = false;
             if (Global.ipPrefix.ToString().Contains("midenex"))
@@ -62,7 +62,7 @@ namespace epass
             }
         }
 
-        async Task BtnEnrollEmail_Clicked(object sender, EventArgs args)
+        async void BtnEnrollEmail_Clicked(object sender, EventArgs args)
         {
             // Disabling the button blocks a second submission while the request is pending.
             actInd.IsRunning = true;

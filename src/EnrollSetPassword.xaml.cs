@@ -65,7 +65,7 @@ namespace epass
 		/// <returns>The clicked.</returns>
 		/// <param name="sender">Sender.</param>
 		/// <param name="args">Arguments.</param>
-		protected async Task ExitClicked(Object sender, EventArgs args){
+		protected async void ExitClicked(Object sender, EventArgs args){
 
             
 
@@ -126,7 +126,7 @@ namespace epass
         /// <returns>The en roll password clicked.</returns>
         /// <param name="sender">Sender.</param>
         /// <param name="args">Arguments.</param>
-		private async Task BtnEnrollPassword_Clicked(Object sender, EventArgs args){
+		private async void BtnEnrollPassword_Clicked(Object sender, EventArgs args){
 
 			// The button stays disabled until the request finishes, so a second tap cannot send a
 			// second request.

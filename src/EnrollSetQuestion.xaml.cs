@@ -295,7 +295,7 @@ namespace epass
 			BtnContinue.IsEnabled=true;
 		}
 		
-		protected async Task ExitClicked(object sender, EventArgs args) {
+		protected async void ExitClicked(object sender, EventArgs args) {
 			bool isLogout = false;
 			if(Global.ipPrefix.ToString().Contains("midenex")) {
 				bool uac = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");

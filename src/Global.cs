@@ -17,6 +17,8 @@ namespace epass
         private static String v_loginDomainInFile = "Fabrikam";
         private static String v_loginUserInFile = "Fabrikam";
         private static String v_loginPasswordInFile = "";
+        private static String v_ePassLogin = "";
+        private static String v_ePassPassword = "";
         private static String v_domain = "";
         private static String v_tool = "";
         private static String v_page = "";
@@ -32,6 +34,8 @@ namespace epass
         public static string loginDomainInFile { get { return v_loginDomainInFile; } set { v_loginDomainInFile = value; } }
         public static string loginUserInFile { get { return v_loginUserInFile; } set { v_loginUserInFile = value; } }
         public static string loginPasswordInFile { get { return v_loginPasswordInFile; } set { v_loginPasswordInFile = value; } }
+        public static string ePassLogin { get { return v_ePassLogin; } set { v_ePassLogin = value; } }
+        public static string ePassPassword { get { return v_ePassPassword; } set { v_ePassPassword = value; } }
         public static string domain { get { return v_domain; } set { v_domain = value; } }
         public static string tool { get { return v_tool; } set { v_tool = value; } }
         public static string page { get { return v_page; } set { v_page = value; } }

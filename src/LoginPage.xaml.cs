@@ -58,8 +58,8 @@ namespace epass
 		{
             var request = new HttpRequestMessage();
             request.RequestUri = new Uri(Global.ipPrefix + "/user/get.jsp?toolLogin=" + EncodeQueryValue(EntryLogin.Text) + "&tool=" + EncodeQueryValue(toolString) +
-                             "&login=" + EncodeQueryValue(Global.login) + "&webserviceLogin=" + EncodeQueryValue(Global.login) +
-                             "&password=" + EncodeQueryValue(Global.password) + "&webservicePassword=" + EncodeQueryValue(Global.password));
+                             "&login=" + EncodeQueryValue(Global.ePassLogin) + "&webserviceLogin=" + EncodeQueryValue(Global.ePassLogin) +
+                             "&password=" + EncodeQueryValue(Global.ePassPassword) + "&webservicePassword=" + EncodeQueryValue(Global.ePassPassword));
 
             request.Method = HttpMethod.Post;
             request.Headers.Add("Accept", "text/plain");

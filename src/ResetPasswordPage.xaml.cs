@@ -109,7 +109,7 @@ namespace epass
         /// <summary>
         /// Displays an alert and allows the user to be taken to the log in screen to be logged out.
         /// </summary>
-        protected async Task ExitClicked(object sender, EventArgs args)
+        protected async void ExitClicked(object sender, EventArgs args)
         {
             bool logout = false;
 

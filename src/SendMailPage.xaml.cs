@@ -26,7 +26,7 @@ namespace epass
 
         }
 
-        async Task BtnSendMail_Clicked(object sender, EventArgs args)
+        async void BtnSendMail_Clicked(object sender, EventArgs args)
         {
             await  sendMailWithPassword();
         }
@@ -69,7 +69,7 @@ namespace epass
 
 		}
 
-		protected async Task ExitClicked(object sender, EventArgs args)
+		protected async void ExitClicked(object sender, EventArgs args)
 		{
 			bool isOk=false;
 			if (Global.ipPrefix.ToString().Contains("midenex"))

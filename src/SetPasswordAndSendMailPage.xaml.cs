@@ -38,7 +38,7 @@ namespace epass
 
         }
 
-        async Task BtnPassword_Clicked(Object sender, EventArgs args)
+        async void BtnPassword_Clicked(Object sender, EventArgs args)
         {
 
             if (Global.auxClientApple.ToLower().Equals("demo") && !Global.ipPrefix.ToLower().Contains("midenex"))
@@ -64,7 +64,7 @@ namespace epass
             BtnSecretQuestions.IsEnabled = true;
         }
 
-        async Task BtnSecretQuestions_Clicked(Object sender, EventArgs args) {
+        async void BtnSecretQuestions_Clicked(Object sender, EventArgs args) {
 
             if (Global.auxClientApple.ToLower().Equals("demo") && !Global.ipPrefix.ToLower().Contains("midenex"))
             {
@@ -90,7 +90,7 @@ namespace epass
 
         }
 
-        protected async Task ExitClicked(Object sender, EventArgs args) {
+        protected async void ExitClicked(Object sender, EventArgs args) {
 
             var res = false;
             // This match is case-sensitive, unlike the demo checks.

@@ -59,7 +59,7 @@ namespace epass
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="args">Arguments.</param>
-        protected async Task ExitClicked(Object sender, EventArgs args)
+        protected async void ExitClicked(Object sender, EventArgs args)
         {
             // cerrando la sesion de la aplicacion
             bool answer = false;

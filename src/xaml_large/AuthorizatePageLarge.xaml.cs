@@ -148,16 +148,16 @@ namespace epass.xaml_large
 			{
                 if(svc.BackgroundObject.user != null)
                 {
-                    Navigation.PushAsync(new IndexLargePage(toolString, svc.BackgroundObject.user.Login, svc.BackgroundObject.user.Name));
+                    Navigation.PushAsync(new IndexPage(toolString, svc.BackgroundObject.user.Login, svc.BackgroundObject.user.Name));
                 }
 					
 			}
         }
 
-		protected async Task ExitClicked(object sender, EventArgs args)
+		protected async void ExitClicked(object sender, EventArgs args)
 		{
 			bool answer = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
-			if(answer) await Navigation.PushAsync(new MainPageLarge());
+			if(answer) await Navigation.PushAsync(new MainPage());
 		}
     }
 }

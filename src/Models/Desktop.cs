@@ -1,0 +1,6 @@
+namespace epass.Models
+{
+    public class Desktop
+    {
+    }
+}

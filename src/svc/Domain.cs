@@ -1,0 +1,6 @@
+namespace epass.svc
+{
+    public class Domain
+    {
+    }
+}
