@@ -1,14 +1,15 @@
 // Stand-in for the Android head and its Xamarin.Forms renderer: shows the app's pages as text,
 // answers its alerts and takes taps and typing from commands.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -18,6 +19,8 @@ namespace epass.Host
     {
         static ConsoleHost current;
         static readonly object alertSubscriber = new object();
+        static readonly HttpWatch httpWatch = new HttpWatch();
+        readonly MainLoop mainLoop = new MainLoop();
         readonly TextWriter output;
         readonly List<object> toPrint = new List<object>();
         AlertArguments pendingAlert;
@@ -25,7 +28,7 @@ namespace epass.Host
         /// <summary>Every alert raised, oldest first.</summary>
         public List<AlertArguments> Alerts { get; } = new List<AlertArguments>();
 
-        public App App { get; }
+        public App App { get; private set; }
 
         /// <summary>Sets the screen size and creates the app as the Android head would.</summary>
         public ConsoleHost(int width, int height, TextWriter output)
@@ -34,7 +37,6 @@ namespace epass.Host
             // The Android head's personal folder is the app's own; here it is $HOME, where
             // .NET would otherwise take $HOME/Documents.
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Environment.GetEnvironmentVariable("HOME"));
-            HttpWatch.Start();
             if (current == null)
             {
                 MessagingCenter.Subscribe<Page, AlertArguments>(alertSubscriber, Page.AlertSignalName, (page, alert) => current.OnAlert(alert));
@@ -42,14 +44,17 @@ namespace epass.Host
             current = this;
             App.screenWidth = width;
             App.screenHeight = height;
-            App = new App();
-            App.ModalPushed += (sender, e) => Show(e.Modal);
-            if (App.MainPage is NavigationPage root)
+            mainLoop.Run(() =>
             {
-                root.Pushed += (sender, e) => Show(e.Page);
-            }
-            Show(App.MainPage);
-            Settle();
+                App = new App();
+                App.ModalPushed += (sender, e) => Show(e.Modal);
+                if (App.MainPage is NavigationPage root)
+                {
+                    root.Pushed += (sender, e) => Show(e.Page);
+                }
+                Show(App.MainPage);
+            });
+            Print();
         }
 
         /// <summary>The page on top: the last modal page, or the root, inside its navigation.</summary>
@@ -77,20 +82,14 @@ namespace epass.Host
             {
                 navigation.CurrentPage.IsPlatformEnabled = true;
             }
-            lock (toPrint)
-            {
-                toPrint.Add(page);
-            }
+            toPrint.Add(page);
             page.SendAppearing();
         }
 
         void OnAlert(AlertArguments alert)
         {
-            lock (toPrint)
-            {
-                Alerts.Add(alert);
-                toPrint.Add(alert);
-            }
+            Alerts.Add(alert);
+            toPrint.Add(alert);
             if (alert.Accept == null)
             {
                 alert.SetResult(false);
@@ -104,7 +103,12 @@ namespace epass.Host
         /// <summary>Runs one command, waits until the app is quiet and prints what it showed.</summary>
         public void Execute(string line)
         {
-            line = line.Trim();
+            mainLoop.Run(() => Command(line.Trim()));
+            Print();
+        }
+
+        void Command(string line)
+        {
             string name = line.Split(' ')[0];
             string text = line.Length > name.Length ? line.Substring(name.Length + 1) : null;
             if (line.Length == 0)
@@ -130,7 +134,7 @@ namespace epass.Host
             }
             else
             {
-                Element element = Named(Top).FirstOrDefault(pair => pair.Value == name).Key;
+                Element element = Find(Top, name);
                 if (element is Entry entry && text != null)
                 {
                     entry.Text = text;
@@ -152,43 +156,29 @@ namespace epass.Host
                     output.WriteLine("cannot do '" + line + "' on " + Top.GetType().Name);
                 }
             }
-            Settle();
         }
 
-        /// <summary>
-        /// Waits until no request to the web service is in flight and the top page and the alerts
-        /// have stayed the same for a moment, then prints the pages shown and the alerts raised.
-        /// </summary>
-        public void Settle()
+        /// <summary>Prints the pages shown and the alerts raised since the last time.</summary>
+        void Print()
         {
-            Stopwatch clock = Stopwatch.StartNew();
-            string last = null;
-            int quiet = 0;
-            while (quiet < 6 && clock.Elapsed < TimeSpan.FromSeconds(60))
+            foreach (object item in toPrint)
             {
-                Thread.Sleep(25);
-                string now = HttpWatch.InFlight + "|" + Alerts.Count + "|" + Describe(Top);
-                quiet = HttpWatch.InFlight == 0 && now == last ? quiet + 1 : 0;
-                last = now;
-            }
-            lock (toPrint)
-            {
-                foreach (object item in toPrint)
+                if (item is AlertArguments alert)
                 {
-                    if (item is AlertArguments alert)
-                    {
-                        output.WriteLine("ALERT " + alert.Title + ": " + alert.Message + " [" + string.Join("/", new[] { alert.Accept, alert.Cancel }.Where(b => b != null)) + "]");
-                    }
-                    else
-                    {
-                        output.WriteLine(Describe((Page)item));
-                    }
+                    output.WriteLine("ALERT " + alert.Title + ": " + alert.Message + " [" + string.Join("/", new[] { alert.Accept, alert.Cancel }.Where(b => b != null)) + "]");
                 }
-                toPrint.Clear();
+                else
+                {
+                    output.WriteLine(Describe((Page)item));
+                }
             }
+            toPrint.Clear();
         }
 
         static TapGestureRecognizer Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+
+        /// <summary>The element of the page with that x:Name, or null.</summary>
+        public static Element Find(Page page, string name) => Named(page).FirstOrDefault(pair => pair.Value == name).Key;
 
         /// <summary>The page's elements that have an x:Name, found through its fields.</summary>
         static Dictionary<Element, string> Named(Page page)
@@ -249,49 +239,70 @@ namespace epass.Host
             }
         }
 
-        /// <summary>Counts the HTTP requests in flight, through the handler's diagnostic events.</summary>
-        class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        /// <summary>
+        /// The app's main thread: what the app posts back to it after an await runs in turn on the
+        /// thread that runs the command.
+        /// </summary>
+        class MainLoop : SynchronizationContext
+        {
+            readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback callback, object state) => queue.Add((callback, state));
+
+            /// <summary>Runs the action, then all it leads to until the app is quiet.</summary>
+            public void Run(Action action)
+            {
+                SynchronizationContext outer = Current;
+                SetSynchronizationContext(this);
+                try
+                {
+                    action();
+                    Stopwatch quiet = Stopwatch.StartNew();
+                    while (quiet.ElapsedMilliseconds < 50)
+                    {
+                        if (queue.TryTake(out (SendOrPostCallback Callback, object State) item, 10))
+                        {
+                            item.Callback(item.State);
+                            quiet.Restart();
+                        }
+                        else if (HttpWatch.InFlight > 0)
+                        {
+                            quiet.Restart();
+                        }
+                    }
+                }
+                finally
+                {
+                    SetSynchronizationContext(outer);
+                }
+            }
+        }
+
+        /// <summary>Counts the HTTP requests in flight, through the HTTP client's own events.</summary>
+        class HttpWatch : EventListener
         {
             static int inFlight;
-            static bool started;
 
             public static int InFlight => Volatile.Read(ref inFlight);
 
-            public static void Start()
+            protected override void OnEventSourceCreated(EventSource source)
             {
-                if (!started)
+                if (source.Name == "System.Net.Http")
                 {
-                    started = true;
-                    DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+                    EnableEvents(source, EventLevel.Informational);
                 }
             }
 
-            public void OnNext(DiagnosticListener listener)
+            protected override void OnEventWritten(EventWrittenEventArgs e)
             {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                {
-                    listener.Subscribe(this);
-                }
-            }
-
-            public void OnNext(KeyValuePair<string, object> e)
-            {
-                if (e.Key == "System.Net.Http.Request")
+                if (e.EventName == "RequestStart")
                 {
                     Interlocked.Increment(ref inFlight);
                 }
-                else if (e.Key == "System.Net.Http.Response")
+                else if (e.EventName == "RequestStop")
                 {
                     Interlocked.Decrement(ref inFlight);
                 }
-            }
-
-            public void OnCompleted()
-            {
-            }
-
-            public void OnError(Exception error)
-            {
             }
         }
     }

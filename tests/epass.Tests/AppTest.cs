@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.IO;
 using System.Linq;
 using epass.Host;
@@ -16,16 +18,23 @@ namespace epass.Tests
     /// </summary>
     public abstract class AppTest
     {
+        /// <summary>Global's fields as the process first had them.</summary>
+        static readonly Dictionary<FieldInfo, object> firstValues = typeof(Global).GetFields(BindingFlags.Static | BindingFlags.NonPublic).ToDictionary(field => field, field => Copy(field.GetValue(null)));
         protected readonly string home = Directory.CreateTempSubdirectory("epass-").FullName;
         protected ConsoleHost host;
 
         protected AppTest()
         {
             Environment.SetEnvironmentVariable("HOME", home);
-            typeof(Global).TypeInitializer.Invoke(null, null);
+            foreach (KeyValuePair<FieldInfo, object> first in firstValues)
+            {
+                first.Key.SetValue(null, Copy(first.Value));
+            }
             svc.BackgroundObject.user = null;
             ConsolePlatform.Init();
         }
+
+        static object Copy(object value) => value is List<string> list ? new List<string>(list) : value;
 
         protected void Start(int width = 360, int height = 640)
         {

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using epass.Service;
+using Xunit;
+
+namespace epass.Tests
+{
+    /// <summary>
+    /// A test against the web service stand-in, started in-process on a free port.
+    /// </summary>
+    public abstract class ServiceTest : AppTest, IDisposable
+    {
+        protected readonly ServiceStandIn service = new ServiceStandIn(Path.Combine(AppContext.BaseDirectory, "data.json"));
+        readonly IWebProxy proxy = HttpClient.DefaultProxy;
+
+        protected ServiceTest()
+        {
+            service.Start(0);
+        }
+
+        public void Dispose()
+        {
+            HttpClient.DefaultProxy = proxy;
+            service.Dispose();
+        }
+
+        /// <summary>DomainData.txt names the stand-in, as a start after the first run finds it.</summary>
+        protected void NameTheService()
+        {
+            File.WriteAllText(Path.Combine(home, "DomainData.txt"), service.Address + "\n");
+        }
+
+        /// <summary>
+        /// Starts the app on the login page of the tool. The company is the one the first run
+        /// named; a start from DomainData.txt leaves Global at its first value, the demo client.
+        /// </summary>
+        protected void OpenLogin(string tool = "Directorio Activo")
+        {
+            NameTheService();
+            Global.auxClientApple = "";
+            Start();
+            Do("PickerTool " + tool, "BtnContinue");
+            Assert.IsType<LoginPage>(Top);
+        }
+
+        protected void Login(string login)
+        {
+            OpenLogin();
+            Do("EntryLogin " + login, "BtnContinue");
+        }
+    }
+}
