@@ -133,7 +133,7 @@ namespace epass
         protected async void ExitClicked(object sender, EventArgs args)
         {
             bool exit = false;
-            bool answerExit = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿áuro que desea hacerlo?", "OK", "cancel");
+            bool answerExit = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
             exit = answerExit;
 
             if (exit)

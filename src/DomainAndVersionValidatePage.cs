@@ -32,8 +32,7 @@ namespace epass {
 			userClient.IsEnabled = false;
 			BtnContinue.IsEnabled = false;
 			Global.page = "main";
-			// The untrimmed text is compared, so " demo" with spaces does not match here.
-			if (userClient.Text != null && userClient.Text.ToLower ().Equals ("demo")) {
+			if (userClient.Text != null && userClient.Text.Trim ().ToLower ().Equals ("demo")) {
 				Global.auxClientApple = "demo";
 				Device.BeginInvokeOnMainThread (() => {
 					Navigation.PushModalAsync (new LoginPage ("Directorio Activo", false));
@@ -41,7 +40,6 @@ namespace epass {
 			} else {
 				Global.auxClientApple = "";
 			}
-			Global.auxClientApple = userClient.Text;
 			if (string.IsNullOrWhiteSpace (userClient.Text)) {
 				DisplayAlert ("POR FAVOR INGRESE CLIENTE", "CAMPO DE CLIENTE VACIO", "OK");
 				actInd.IsRunning = false;

@@ -279,9 +279,8 @@ namespace epass
 
 						if (Global.userTemporaryEnrollList != null && Global.userTemporaryEnrollList.Count > 0) {
 							for (int i = 0; i < Global.userTemporaryEnrollList.Count; i++) {
-								// Only the list entry is lowercased, so it matches login exactly
-								// as that login was passed to the constructor.
-								if (Global.userTemporaryEnrollList [i].ToLower ().Equals (login)) {
+								// Case-blind, as LoginPage matches this list.
+								if (Global.userTemporaryEnrollList [i].ToLower ().Equals (login.ToLower ())) {
 									Global.userTemporaryEnrollList.RemoveAt (i);
 								}
 							}

@@ -48,6 +48,7 @@ namespace epass
                 {
                     Navigation.PushModalAsync(new AuthorizatePage("Directorio Activo", "Demo", "Client Demo", false, isLockUser));
                 });
+                return;
 
 
 
@@ -74,6 +75,7 @@ namespace epass
                 {
                     Navigation.PushModalAsync(new AuthorizatePage("Directorio Activo", "Demo", "Client Demo", false, isLockUser));
                 });
+                return;
 
 
 

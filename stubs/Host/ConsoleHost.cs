@@ -103,7 +103,7 @@ namespace epass.Host
         /// <summary>Runs one command, waits until the app is quiet and prints what it showed.</summary>
         public void Execute(string line)
         {
-            mainLoop.Run(() => Command(line.Trim()));
+            mainLoop.Run(() => Command(line));
             Print();
         }
 
@@ -111,15 +111,15 @@ namespace epass.Host
         {
             string name = line.Split(' ')[0];
             string text = line.Length > name.Length ? line.Substring(name.Length + 1) : null;
-            if (line.Length == 0)
+            if (name.Length == 0)
             {
                 output.WriteLine(Describe(Top));
             }
-            else if (line == "back")
+            else if (name == "back")
             {
                 Top.SendBackButtonPressed();
             }
-            else if (line == "ok" || line == "cancel")
+            else if (name == "ok" || name == "cancel")
             {
                 AlertArguments alert = pendingAlert;
                 pendingAlert = null;
@@ -129,7 +129,7 @@ namespace epass.Host
                 }
                 else
                 {
-                    alert.SetResult(line == "ok");
+                    alert.SetResult(name == "ok");
                 }
             }
             else

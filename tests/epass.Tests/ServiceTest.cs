@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using epass.Service;
+using Xamarin.Forms;
 using Xunit;
 
 namespace epass.Tests
@@ -50,5 +51,25 @@ namespace epass.Tests
             OpenLogin();
             Do("EntryLogin " + login, "BtnContinue");
         }
+
+        /// <summary>Logs in and proves the user by the secret questions.</summary>
+        protected void OpenIndex(string login, params string[] answers)
+        {
+            Login(login);
+            Do("BtnSecretQuestions");
+            Answer(answers);
+            Assert.IsType<IndexPage>(Top);
+        }
+
+        protected void Answer(params string[] answers)
+        {
+            for (int i = 0; i < answers.Length; i++)
+            {
+                Do("Answer" + (i + 1) + " " + answers[i]);
+            }
+            Do("BtnContinue");
+        }
+
+        protected ServiceUser User(string login) => service.Data.Users.Find(user => user.Login == login);
     }
 }

@@ -1,0 +1,64 @@
+using Xunit;
+
+namespace epass.Tests
+{
+    public class IndexTests : ServiceTest
+    {
+        [Fact]
+        public void UnlockUnlocksTheAccountAndGoesBackToTheIndex()
+        {
+            OpenIndex("lrojas", "Talca", "Verde", "Rosa");
+
+            Do("BtnUnlock");
+
+            Assert.IsType<UnlockPage>(Top);
+            AssertText("La cuenta fue desbloqueada correctamente.");
+            Assert.False(User("lrojas").Locked);
+            Do("BtnContinueUP");
+            Assert.IsType<IndexPage>(Top);
+        }
+
+        [Fact]
+        public void MismatchedOrRefusedPasswordsAreNotSet()
+        {
+            OpenIndex("jperez", "Azul", "Empanadas", "Firulais");
+            Do("BtnChangePassword");
+
+            Do("EntryPassword1 NuevaClave1", "EntryPassword2 NuevaClave2", "BtnResetPassword");
+            Assert.Equal("Las contraseñas no coinciden.", LastAlert.Message);
+            Do("EntryPassword1 corta", "EntryPassword2 corta", "BtnResetPassword");
+            Assert.StartsWith("Se recomienda chequear los requerimientos", LastAlert.Message);
+
+            Assert.IsType<ChangePasswordPage>(Top);
+            Assert.Equal("Clave2024!", User("jperez").Password);
+        }
+
+        [Fact]
+        public void AGoodPasswordIsSetWithATicket()
+        {
+            OpenIndex("jperez", "Azul", "Empanadas", "Firulais");
+            Do("BtnChangePassword");
+
+            Do("EntryPassword1 NuevaClave1", "EntryPassword2 NuevaClave1", "BtnResetPassword");
+
+            Assert.IsType<ResetPasswordPage>(Top);
+            AssertText("Ticket: 1000");
+            Assert.Equal("NuevaClave1", User("jperez").Password);
+            Do("BtnContinueRP");
+            Assert.IsType<IndexPage>(Top);
+        }
+
+        [Fact]
+        public void TheConfirmedExitOpensTheToolChoice()
+        {
+            OpenIndex("jperez", "Azul", "Empanadas", "Firulais");
+            Do("BtnChangePassword");
+
+            Do("exit");
+            Assert.Equal("Esta por desloguearse, ¿está seguro que desea hacerlo?", LastAlert.Message);
+            Do("ok");
+
+            Assert.IsType<MainPage>(Top);
+        }
+    }
+}
