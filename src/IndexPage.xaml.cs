@@ -42,7 +42,7 @@ namespace epass
         {
             BtnUnlock.IsEnabled = false;
             HttpRequestMessage request = new HttpRequestMessage();
-            request.RequestUri = new Uri(Global.ipPrefix + "/user/unlock.jsp?toolLogin=" + Uri.EscapeDataString(login ?? "") + "&tool=" + Uri.EscapeDataString(toolString ?? "") + "&login=" + Uri.EscapeDataString(Global.ePassLogin) + "&webserviceLogin=" + Uri.EscapeDataString(Global.ePassLogin) + "&password=" + Uri.EscapeDataString(Global.ePassPassword) + "&webservicePassword=" + Uri.EscapeDataString(Global.ePassPassword));
+            request.RequestUri = new Uri(Global.ipPrefix + "/user/unlock.jsp?toolLogin=" + Uri.EscapeDataString(login) + "&tool=" + Uri.EscapeDataString(toolString ?? "") + "&login=" + Uri.EscapeDataString(Global.ePassLogin) + "&webserviceLogin=" + Uri.EscapeDataString(Global.ePassLogin) + "&password=" + Uri.EscapeDataString(Global.ePassPassword) + "&webservicePassword=" + Uri.EscapeDataString(Global.ePassPassword));
             request.Method = HttpMethod.Post;
             request.Headers.Add("Accept", "text/plain");
             HttpClient httpClient = new HttpClient(new HttpClientHandler());

@@ -17,15 +17,12 @@ namespace epass.Factories
             user.Login = (string)json["login"];
             user.Name = (string)json["name"];
             user.QuestionList = new List<UserQuestions>();
-            if (json["questionList"] is JArray questions)
+            foreach (JObject question in json["questionList"])
             {
-                foreach (JObject question in questions)
-                {
-                    UserQuestions userQuestion = new UserQuestions();
-                    userQuestion.Question = (string)question["question"];
-                    userQuestion.Answer = (string)question["answer"];
-                    user.QuestionList.Add(userQuestion);
-                }
+                UserQuestions userQuestion = new UserQuestions();
+                userQuestion.Question = (string)question["question"];
+                userQuestion.Answer = (string)question["answer"];
+                user.QuestionList.Add(userQuestion);
             }
             return user;
         }
