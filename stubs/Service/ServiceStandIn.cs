@@ -32,13 +32,19 @@ namespace epass.Service
 
         public string Address => "http://127.0.0.1:" + Port + Root;
 
+        /// <summary>The proxy in front of the same rules, once started.</summary>
+        public ServiceProxy Proxy { get; private set; }
+
         public ServiceStandIn(string dataPath)
         {
             Data = JsonConvert.DeserializeObject<ServiceData>(File.ReadAllText(dataPath));
         }
 
-        /// <summary>Listens on 127.0.0.1 at the port, or at a free one when it is 0.</summary>
-        public void Start(int port)
+        /// <summary>
+        /// Listens on 127.0.0.1 at the port, and as a proxy at the proxy port; at a free one where
+        /// a port is 0.
+        /// </summary>
+        public void Start(int port, int proxyPort = 0)
         {
             if (port == 0)
             {
@@ -51,11 +57,13 @@ namespace epass.Service
             listener.Prefixes.Add("http://127.0.0.1:" + port + Root + "/");
             listener.Start();
             Task.Run(Serve);
+            Proxy = new ServiceProxy(this, proxyPort);
         }
 
         public void Dispose()
         {
             listener.Close();
+            Proxy?.Dispose();
         }
 
         async Task Serve()
@@ -71,18 +79,31 @@ namespace epass.Service
                 {
                     return;
                 }
-                NameValueCollection form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
-                int status = 200;
-                string reply;
-                lock (Data)
-                {
-                    reply = Answer(context.Request.HttpMethod, context.Request.Url.AbsolutePath.Substring(Root.Length), context.Request.QueryString, form, ref status);
-                }
+                string form = new StreamReader(context.Request.InputStream).ReadToEnd();
+                string reply = Reply(context.Request.HttpMethod, context.Request.Url, form, out int status);
                 byte[] body = Encoding.UTF8.GetBytes(reply);
                 context.Response.StatusCode = status;
                 context.Response.ContentType = "text/plain; charset=utf-8";
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
+            }
+        }
+
+        /// <summary>
+        /// The reply to a request for that address (its host left aside) with that form, and its
+        /// status; 404 for a path outside the service.
+        /// </summary>
+        internal string Reply(string method, Uri address, string form, out int status)
+        {
+            status = 200;
+            if (!address.AbsolutePath.StartsWith(Root + "/"))
+            {
+                status = 404;
+                return "";
+            }
+            lock (Data)
+            {
+                return Answer(method, address.AbsolutePath.Substring(Root.Length), HttpUtility.ParseQueryString(address.Query), HttpUtility.ParseQueryString(form), ref status);
             }
         }
 

@@ -52,7 +52,7 @@ namespace epass.Tests
         [Fact]
         public void TheDemoClientIsProvedByItsFixedAnswers()
         {
-            HttpClient.DefaultProxy = new WebProxy(service.Address);
+            HttpClient.DefaultProxy = new WebProxy("127.0.0.1", service.Proxy.Port);
             Start();
             Do("userClient demo ", "BtnContinue");
             Do("BtnContinue", "BtnSecretQuestions");

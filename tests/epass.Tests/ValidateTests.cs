@@ -32,9 +32,20 @@ namespace epass.Tests
         }
 
         [Fact]
+        public void ASecondStartInTheSameProcessResumesTheProvedUserOnTheIndex()
+        {
+            OpenIndex("jperez", "Azul", "Empanadas", "Firulais");
+
+            Start();
+
+            Assert.IsType<IndexPage>(Top);
+            AssertText("Usuario: Juan Perez (jperez)");
+        }
+
+        [Fact]
         public void TheFirstRunWritesTheCustomerAddress()
         {
-            HttpClient.DefaultProxy = new WebProxy(service.Address);
+            HttpClient.DefaultProxy = new WebProxy("127.0.0.1", service.Proxy.Port);
             Start();
 
             Do("userClient acme", "BtnContinue");
@@ -46,7 +57,7 @@ namespace epass.Tests
         [Fact]
         public void TheDemoClientOpensTheLogin()
         {
-            HttpClient.DefaultProxy = new WebProxy(service.Address);
+            HttpClient.DefaultProxy = new WebProxy("127.0.0.1", service.Proxy.Port);
             Start();
 
             Do("userClient demo", "BtnContinue");
