@@ -37,6 +37,7 @@ namespace epass {
 				Device.BeginInvokeOnMainThread (() => {
 					Navigation.PushModalAsync (new LoginPage ("Directorio Activo", false));
 				});
+				return;
 			} else {
 				Global.auxClientApple = "";
 			}
@@ -95,7 +96,14 @@ namespace epass {
 			Console.WriteLine ("Request:" + request.RequestUri.ToString ());
 			HttpClient client = new HttpClient (new HttpClientHandler ());
 			client.Timeout = TimeSpan.FromSeconds (60);
-			HttpResponseMessage response = await client.SendAsync (request);
+			HttpResponseMessage response;
+			try {
+				response = await client.SendAsync (request);
+			} catch (Exception) {
+				actInd.IsRunning = false;
+				DisplayAlert ("AVISO", "Ocurrió un error, reintente más tarde", "OK");
+				return;
+			}
 			actInd.IsRunning = false;
 			// On a non-OK status the check stops with no message. The activity indicator has
 			// already been stopped above.

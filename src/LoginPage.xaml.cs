@@ -114,7 +114,7 @@ namespace epass
         {
             return Uri.EscapeDataString(value ?? "");
         }
-        void ButtonClicked(Object sender, EventArgs args)
+        async void ButtonClicked(Object sender, EventArgs args)
         {
             if (Global.auxClientApple.ToLower().Equals("demo") && !Global.ipPrefix.ToLower().Contains("midenex"))
             {
@@ -133,39 +133,46 @@ namespace epass
                     BtnContinue.IsEnabled = false;
                 });
                 bool tempUserFound = false;
-                if (EntryLogin.Text == null)
+                try
                 {
-                    if (Global.ipPrefix.Contains("midenex"))
+                    if (EntryLogin.Text == null)
                     {
-                        Application.Current.MainPage.DisplayAlert("POR FAVOR INGRESE USUARIO", "CAMPO DE USUARIO VACIO", "OK");
-                    }
-                    else
-                    {
-                        Application.Current.MainPage.DisplayAlert("ERROR", "CAMPO DE USUARIO VACIO", "OK");
-                    }
-                }
-                else if(Global.userTemporaryEnrollList != null && Global.userTemporaryEnrollList.Count>0)
-                {
-                    foreach(string u in Global.userTemporaryEnrollList)
-                    {
-                        if(u.ToLower().Equals(EntryLogin.Text.ToLower()))
+                        if (Global.ipPrefix.Contains("midenex"))
                         {
-                            tempUserFound = true;
-                            break;
+                            Application.Current.MainPage.DisplayAlert("POR FAVOR INGRESE USUARIO", "CAMPO DE USUARIO VACIO", "OK");
+                        }
+                        else
+                        {
+                            Application.Current.MainPage.DisplayAlert("ERROR", "CAMPO DE USUARIO VACIO", "OK");
                         }
                     }
-                    if(tempUserFound)
+                    else if(Global.userTemporaryEnrollList != null && Global.userTemporaryEnrollList.Count>0)
                     {
-                        Navigation.PushModalAsync(new EnrollSetPassword(toolString, EntryLogin.Text));
+                        foreach(string u in Global.userTemporaryEnrollList)
+                        {
+                            if(u.ToLower().Equals(EntryLogin.Text.ToLower()))
+                            {
+                                tempUserFound = true;
+                                break;
+                            }
+                        }
+                        if(tempUserFound)
+                        {
+                            Navigation.PushModalAsync(new EnrollSetPassword(toolString, EntryLogin.Text));
+                        }
+                        else
+                        {
+                            await ValidateUser();
+                        }
                     }
                     else
                     {
-                        ValidateUser();
+                        await ValidateUser();
                     }
                 }
-                else
+                catch (Exception)
                 {
-                    ValidateUser();
+                    await DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
                 }
 
                 Device.BeginInvokeOnMainThread(async () =>

@@ -48,10 +48,16 @@ namespace epass
             client.Timeout = TimeSpan.FromSeconds(60);
 
             HttpResponseMessage response = null;
-
+            try
+            {
                 response = await client.SendAsync(request);
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
+            }
 
-            if (response.StatusCode.ToString() == HttpStatusCode.OK.ToString())
+            if (response != null && response.StatusCode.ToString() == HttpStatusCode.OK.ToString())
             {
                 var content = response.Content;
                 var jsonString = await content.ReadAsStringAsync();

@@ -1,4 +1,5 @@
 using epass.svc;
+using Xamarin.Forms;
 using Xunit;
 
 namespace epass.Tests
@@ -25,6 +26,19 @@ namespace epass.Tests
 
             AssertAlert(alert);
             Assert.IsType<LoginPage>(Top);
+        }
+
+        [Fact]
+        public void AServiceOutOfReachIsToldAndTheLoginOfferedAgain()
+        {
+            OpenLogin();
+            service.Dispose();
+
+            Do("EntryLogin jperez", "BtnContinue");
+
+            AssertAlert("AVISO");
+            Assert.IsType<LoginPage>(Top);
+            Assert.True(Top.FindByName<Button>("BtnContinue").IsEnabled);
         }
 
         [Fact]

@@ -30,5 +30,18 @@ namespace epass.Tests
             Assert.IsType<LoginPage>(Top);
             Assert.Equal("Correo", Top.FindByName<Label>("ToolName").Text);
         }
+
+        [Fact]
+        public void AToolListOutOfReachIsToldAndTheChoiceStillShown()
+        {
+            Login("jperez");
+            service.Dispose();
+
+            Do("exit", "ok");
+
+            Assert.IsType<MainPage>(Top);
+            AssertAlert("AVISO");
+            Assert.True(Top.FindByName<Grid>("gridMainPage").IsVisible);
+        }
     }
 }

@@ -32,6 +32,18 @@ namespace epass.Tests
         }
 
         [Fact]
+        public void AServiceOutOfReachIsTold()
+        {
+            NameTheService();
+            service.Dispose();
+
+            Start();
+
+            AssertAlert("AVISO");
+            Assert.IsType<DomainAndVersionValidatePage>(Top);
+        }
+
+        [Fact]
         public void ASecondStartInTheSameProcessResumesTheProvedUserOnTheIndex()
         {
             OpenIndex("jperez", "Azul", "Empanadas", "Firulais");
@@ -64,6 +76,7 @@ namespace epass.Tests
 
             Assert.IsType<LoginPage>(Top);
             AssertText("Directorio Activo");
+            Assert.Single(host.App.MainPage.Navigation.ModalStack);
         }
     }
 }
