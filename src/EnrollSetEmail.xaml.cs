@@ -93,41 +93,48 @@ namespace epass
 
                     var client = new HttpClient(new HttpClientHandler());
                     client.Timeout = TimeSpan.FromSeconds(60);
-                    var response = await client.SendAsync(request);
-
-                    // Only a 200 reply moves on. Any other status ends quietly and the button is
-                    // re-enabled.
-                    if (response.StatusCode.ToString() == System.Net.HttpStatusCode.OK.ToString())
+                    try
                     {
-                        var content = response.Content;
-                        var jsonResponseString = await content.ReadAsStringAsync();
-                        // The "send:false" reply is matched as raw text before parsing. Any other
-                        // OK body must be a JSON array of objects, or parsing and the cast throw.
-                        if (jsonResponseString.ToString().Contains("send:false"))
-                        {
-                            DisplayAlert("ERROR", "EL USUARIO NO SE ENCUENTRA EN LA HERRAMIENTA", "OK");
-                        }
-                        else
-                        {
-                            JArray jsonArray = JArray.Parse(jsonResponseString);
+                        var response = await client.SendAsync(request);
 
-                            // Each element overwrites the stored user, so the last object wins. An
-                            // empty array leaves the previous value in place.
-                            foreach (JObject obj in jsonArray)
+                        // Only a 200 reply moves on. Any other status ends quietly and the button is
+                        // re-enabled.
+                        if (response.StatusCode.ToString() == System.Net.HttpStatusCode.OK.ToString())
+                        {
+                            var content = response.Content;
+                            var jsonResponseString = await content.ReadAsStringAsync();
+                            // The "send:false" reply is matched as raw text before parsing. Any other
+                            // OK body must be a JSON array of objects, or parsing and the cast throw.
+                            if (jsonResponseString.ToString().Contains("send:false"))
                             {
-                                svc.BackgroundObject.user = UserFactory.getObject(obj);
+                                DisplayAlert("ERROR", "EL USUARIO NO SE ENCUENTRA EN LA HERRAMIENTA", "OK");
+                            }
+                            else
+                            {
+                                JArray jsonArray = JArray.Parse(jsonResponseString);
+
+                                // Each element overwrites the stored user, so the last object wins. An
+                                // empty array leaves the previous value in place.
+                                foreach (JObject obj in jsonArray)
+                                {
+                                    svc.BackgroundObject.user = UserFactory.getObject(obj);
+                                }
+
+                                if (svc.BackgroundObject.user != null)
+                                {
+                                    await Navigation.PushModalAsync(new EnrollSetQuestion(tool, login));
+                                }
                             }
 
-                            if (svc.BackgroundObject.user != null)
-                            {
-                                await Navigation.PushModalAsync(new EnrollSetQuestion(tool, login));
-                            }
                         }
-
+                    }
+                    catch (Exception)
+                    {
+                        DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
                     }
                 }
             }
-            // Reached on every path that does not throw, including the validation alerts.
+            // Reached on every path, including the validation alerts and a failed request.
             actInd.IsRunning = false;
             BtnContinue.IsEnabled = true;
         }

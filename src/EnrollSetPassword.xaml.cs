@@ -151,39 +151,46 @@ namespace epass
 				request.Headers.Add ("Accept", "text/plain");
 				var client = new HttpClient(new HttpClientHandler());
                 client.Timeout = new TimeSpan(0, 0, 60);
-                var response = await client.SendAsync (request);
-				// Only status 200 reads the body; any other status ends with no message.
-				if (response.StatusCode.ToString () == HttpStatusCode.OK.ToString()) {
+				try
+				{
+                    var response = await client.SendAsync (request);
+					// Only status 200 reads the body; any other status ends with no message.
+					if (response.StatusCode.ToString () == HttpStatusCode.OK.ToString()) {
 					
-					HttpContent content = response.Content;
-					var buffer = await content.ReadAsStringAsync();
+						HttpContent content = response.Content;
+						var buffer = await content.ReadAsStringAsync();
 
-					string stringReceived = buffer.ToString ();
-					// Error markers are checked before "email" and "question", so a reply with an
-					// error marker never navigates. A reply matching none of them leaves the user
-					// on this page.
-					if (stringReceived.Contains ("error_wrong_password")) {
-						DisplayAlert ("ERROR de CONTRASEÑA", "CONTRASEÑA INCORRECTA", "OK");
-					} else if (stringReceived.Contains ("error_is_locked")) {
-						DisplayAlert ("ERROR de USUARIO", "EL USUARIO SE ENCUENTRA BLOQUEADO", "OK");
-					} else if (stringReceived.Contains ("error_cannot_connect")) {
-						DisplayAlert ("ERROR", "PROBLEMAS DE CONEXION CON LA BASE", "OK");
-					} else if (stringReceived.Contains ("error_reset_password")) {
-						DisplayAlert ("ERROR", "EL USUARIO TIENE ASIGNADO UNA CONTRASEÑA TEMPORAL. SE DEBE RESETEAR EL USUARIO", "OK");
-					} else if (stringReceived.Contains ("error_expired")) {
-						DisplayAlert ("ERROR", "EL USUARIO SE ENCUENTRA EXPIRADO", "OK");
-					} else if (stringReceived.Contains ("email")) {
-						await Navigation.PushModalAsync (new EnrollSetEmail(tool,login));
-					} else if (stringReceived.Contains ("question")) {
-						await Navigation.PushModalAsync (new EnrollSetQuestion(tool,login));
+						string stringReceived = buffer.ToString ();
+						// Error markers are checked before "email" and "question", so a reply with an
+						// error marker never navigates. A reply matching none of them leaves the user
+						// on this page.
+						if (stringReceived.Contains ("error_wrong_password")) {
+							DisplayAlert ("ERROR de CONTRASEÑA", "CONTRASEÑA INCORRECTA", "OK");
+						} else if (stringReceived.Contains ("error_is_locked")) {
+							DisplayAlert ("ERROR de USUARIO", "EL USUARIO SE ENCUENTRA BLOQUEADO", "OK");
+						} else if (stringReceived.Contains ("error_cannot_connect")) {
+							DisplayAlert ("ERROR", "PROBLEMAS DE CONEXION CON LA BASE", "OK");
+						} else if (stringReceived.Contains ("error_reset_password")) {
+							DisplayAlert ("ERROR", "EL USUARIO TIENE ASIGNADO UNA CONTRASEÑA TEMPORAL. SE DEBE RESETEAR EL USUARIO", "OK");
+						} else if (stringReceived.Contains ("error_expired")) {
+							DisplayAlert ("ERROR", "EL USUARIO SE ENCUENTRA EXPIRADO", "OK");
+						} else if (stringReceived.Contains ("email")) {
+							await Navigation.PushModalAsync (new EnrollSetEmail(tool,login));
+						} else if (stringReceived.Contains ("question")) {
+							await Navigation.PushModalAsync (new EnrollSetQuestion(tool,login));
+						}
+
 					}
-
+				}
+				catch (Exception)
+				{
+					DisplayAlert ("AVISO", "Ocurrió un error, reintente más tarde", "OK");
 				}
 
 			}
 
-			// Reached after the empty-field alert, a non-OK status or any reply text, so the page
-			// is usable again.
+			// Reached after the empty-field alert, a non-OK status, any reply text or a failed
+			// request, so the page is usable again.
 			actInd.IsRunning = false;
 			BtnContinue.IsEnabled = true;
 		}

@@ -60,7 +60,7 @@ namespace epass
             }
 
 			// Not awaited, so the constructor returns before the question list arrives. The
-			// pickers start disabled in XAML and are only enabled once the request completes.
+			// pickers start disabled in XAML and are only enabled once the list has loaded.
 			setQuestionsInfo ();
 		}
 
@@ -77,36 +77,50 @@ namespace epass
 			var httpClient = new HttpClient(new HttpClientHandler());
 			httpClient.Timeout = TimeSpan.FromSeconds(60);
 
-			HttpResponseMessage response = await httpClient.SendAsync(message);
-
-			if (response.StatusCode.ToString() == HttpStatusCode.OK.ToString())
+			try
 			{
-				var jsonD = response.Content.ReadAsStringAsync();
-				string jsonD2 = await jsonD;
-				JArray json = JArray.Parse(jsonD2);
+				HttpResponseMessage response = await httpClient.SendAsync(message);
 
-				// This literal must match the checks in the QuestionSelected handlers and
-				// ButtonClicked, which treat it as "nothing chosen".
-				string defaultText = "Seleccione una opción";
-				PickerQuestion1.Items.Add(defaultText); 
-				PickerQuestion2.Items.Add(defaultText); 
-				PickerQuestion3.Items.Add(defaultText);
-
-				foreach (JObject jsonObject in json)
+				if (response.StatusCode.ToString() == HttpStatusCode.OK.ToString())
 				{
-					if (jsonObject != null)
-					{
-						userQuestion = new UserQuestions();
-						userQuestion.Question = jsonObject.GetValue("question").ToString();
-						userQuestionList.Add(userQuestion);
+					var jsonD = response.Content.ReadAsStringAsync();
+					string jsonD2 = await jsonD;
+					JArray json = JArray.Parse(jsonD2);
 
-						PickerQuestion1.Items.Add(userQuestion.Question);
-						PickerQuestion2.Items.Add(userQuestion.Question);
-						PickerQuestion3.Items.Add(userQuestion.Question);
+					// This literal must match the checks in the QuestionSelected handlers and
+					// ButtonClicked, which treat it as "nothing chosen".
+					string defaultText = "Seleccione una opción";
+					PickerQuestion1.Items.Add(defaultText); 
+					PickerQuestion2.Items.Add(defaultText); 
+					PickerQuestion3.Items.Add(defaultText);
+
+					foreach (JObject jsonObject in json)
+					{
+						if (jsonObject != null)
+						{
+							userQuestion = new UserQuestions();
+							userQuestion.Question = jsonObject.GetValue("question").ToString();
+							userQuestionList.Add(userQuestion);
+
+							PickerQuestion1.Items.Add(userQuestion.Question);
+							PickerQuestion2.Items.Add(userQuestion.Question);
+							PickerQuestion3.Items.Add(userQuestion.Question);
+						}
 					}
 				}
 			}
-			// Runs whether or not the status was OK.
+			catch (Exception)
+			{
+				// A partly read list is dropped, as a refused request leaves none.
+				userQuestionList.Clear();
+			}
+			// Without the list no question can be chosen, so the form is not offered.
+			if (userQuestionList.Count == 0)
+			{
+				BtnContinue.IsEnabled = false;
+				DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
+				return;
+			}
 			Device.BeginInvokeOnMainThread(async () =>
 			{
 				PickerQuestion1.IsEnabled = true;
@@ -258,37 +272,44 @@ namespace epass
 				var httpClient = new HttpClient(new HttpClientHandler());
 				httpClient.Timeout = TimeSpan.FromSeconds(60);
 
-				HttpResponseMessage response = await httpClient.SendAsync(message);
+				try
+				{
+					HttpResponseMessage response = await httpClient.SendAsync(message);
 				
-				if (response.StatusCode.ToString() == HttpStatusCode.OK.ToString()){
-					var jsonD = response.Content.ReadAsStringAsync();
-					string jsonD2 = await jsonD;
-					string jsonD3 = jsonD2.ToString();
-					// The server can reply 200 with "load:false" in the body to report failure.
-					// Any other body is parsed as a JSON array of user objects.
-					if (jsonD3.Contains ("load:false")) {
-						DisplayAlert ("ERROR", "SE PRODUJO UN ERROR AL CARGAR LAS PREGUNTAS Y LAS RESPUESTAS SECRETAS", "OK");
-					} else {
-						JArray json = JArray.Parse (jsonD2);
+					if (response.StatusCode.ToString() == HttpStatusCode.OK.ToString()){
+						var jsonD = response.Content.ReadAsStringAsync();
+						string jsonD2 = await jsonD;
+						string jsonD3 = jsonD2.ToString();
+						// The server can reply 200 with "load:false" in the body to report failure.
+						// Any other body is parsed as a JSON array of user objects.
+						if (jsonD3.Contains ("load:false")) {
+							DisplayAlert ("ERROR", "SE PRODUJO UN ERROR AL CARGAR LAS PREGUNTAS Y LAS RESPUESTAS SECRETAS", "OK");
+						} else {
+							JArray json = JArray.Parse (jsonD2);
 
-						// If the array holds several objects, the last one becomes the stored
-						// user.
-						foreach (JObject jsonObject in json) {
-							epass.svc.BackgroundObject.user = UserFactory.getObject(jsonObject);
-						}
+							// If the array holds several objects, the last one becomes the stored
+							// user.
+							foreach (JObject jsonObject in json) {
+								epass.svc.BackgroundObject.user = UserFactory.getObject(jsonObject);
+							}
 
-						if (Global.userTemporaryEnrollList != null && Global.userTemporaryEnrollList.Count > 0) {
-							for (int i = 0; i < Global.userTemporaryEnrollList.Count; i++) {
-								// Case-blind, as LoginPage matches this list.
-								if (Global.userTemporaryEnrollList [i].ToLower ().Equals (login.ToLower ())) {
-									Global.userTemporaryEnrollList.RemoveAt (i);
+							if (Global.userTemporaryEnrollList != null && Global.userTemporaryEnrollList.Count > 0) {
+								for (int i = 0; i < Global.userTemporaryEnrollList.Count; i++) {
+									// Case-blind, as LoginPage matches this list.
+									if (Global.userTemporaryEnrollList [i].ToLower ().Equals (login.ToLower ())) {
+										Global.userTemporaryEnrollList.RemoveAt (i);
+									}
 								}
 							}
-						}
 
-						// Not awaited, so the button is enabled again while the next page opens.
-						Navigation.PushModalAsync(new SetPasswordAndSendMailPage(tool, true, false));
-                    }
+							// Not awaited, so the button is enabled again while the next page opens.
+							Navigation.PushModalAsync(new SetPasswordAndSendMailPage(tool, true, false));
+                        }
+					}
+				}
+				catch (Exception)
+				{
+					DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
 				}
 			}
 			BtnContinue.IsEnabled=true;

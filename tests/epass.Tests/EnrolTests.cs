@@ -32,6 +32,19 @@ namespace epass.Tests
         }
 
         [Fact]
+        public void APasswordCheckOutOfReachIsToldAndCanBeSentAgain()
+        {
+            Login("mgomez");
+            service.Dispose();
+
+            Do("EntryPassword Clave2024!", "BtnContinue");
+
+            AssertAlert("AVISO");
+            Assert.IsType<EnrollSetPassword>(Top);
+            Assert.True(Top.FindByName<Button>("BtnContinue").IsEnabled);
+        }
+
+        [Fact]
         public void AnAddressOfTheCompanyIsRefusedAndAnotherStored()
         {
             Login("rmunoz");
@@ -43,6 +56,20 @@ namespace epass.Tests
             Do("EntryEmail raul@correo.example", "BtnContinue");
             Assert.IsType<EnrollSetQuestion>(Top);
             Assert.Equal("raul@correo.example", User("rmunoz").Email);
+        }
+
+        [Fact]
+        public void AnAddressThatCannotBeSentIsToldAndCanBeSentAgain()
+        {
+            Login("rmunoz");
+            Do("EntryPassword Clave2024!", "BtnContinue");
+            service.Dispose();
+
+            Do("EntryEmail raul@correo.example", "BtnContinue");
+
+            AssertAlert("AVISO");
+            Assert.IsType<EnrollSetEmail>(Top);
+            Assert.True(Top.FindByName<Button>("BtnContinue").IsEnabled);
         }
 
         [Fact]
@@ -63,6 +90,19 @@ namespace epass.Tests
         }
 
         [Fact]
+        public void WithoutTheCatalogueNoQuestionsCanBeSent()
+        {
+            OpenLogin();
+            service.Dispose();
+
+            host.App.MainPage.Navigation.PushModalAsync(new EnrollSetQuestion("Directorio Activo", "mgomez"));
+            Do("");
+
+            AssertAlert("AVISO");
+            Assert.False(Top.FindByName<Button>("BtnContinue").IsEnabled);
+        }
+
+        [Fact]
         public void ThreeAnsweredQuestionsEnrolTheUserAndProveItAtOnce()
         {
             Login("MGomez");
@@ -78,6 +118,23 @@ namespace epass.Tests
             Do("BtnSecretQuestions");
             Answer("temuco", "cazuela", "cachupin");
             Assert.IsType<IndexPage>(Top);
+        }
+
+        [Fact]
+        public void QuestionsThatCannotBeSentAreToldAndCanBeSentAgain()
+        {
+            Login("mgomez");
+            Do("EntryPassword Clave2024!", "BtnContinue");
+            service.Dispose();
+
+            Do("PickerQuestion1 En que ciudad naciste?", "Answer1 Temuco",
+                "PickerQuestion2 Cual es tu comida preferida?", "Answer2 Cazuela",
+                "PickerQuestion3 Cual fue el nombre de tu primera mascota?", "Answer3 Cachupin",
+                "BtnContinue");
+
+            AssertAlert("AVISO");
+            Assert.IsType<EnrollSetQuestion>(Top);
+            Assert.True(Top.FindByName<Button>("BtnContinue").IsEnabled);
         }
     }
 }
