@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -53,7 +54,14 @@ namespace epass
             actInd.IsRunning = true;
             BtnResetPassword.IsEnabled = false;
 
-            await ValidatePassword();
+            try
+            {
+                await ValidatePassword();
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
+            }
 
             actInd.IsRunning = false;
             BtnResetPassword.IsEnabled = true;
@@ -78,8 +86,18 @@ namespace epass
                     if (EntryPassword1.Text.Equals(EntryPassword2.Text))
                     {
                         HttpRequestMessage request = new HttpRequestMessage();
-                        request.RequestUri = new Uri(Global.ipPrefix + "/updatePassword/set.jsp?password1=" + Uri.EscapeDataString(EntryPassword1.Text) + "&password2=" + Uri.EscapeDataString(EntryPassword2.Text) + "&toolLogin=" + Uri.EscapeDataString(login ?? "") + "&tool=" + Uri.EscapeDataString(toolString ?? "") + "&login=WEBSERVICE_LOGIN_PLACEHOLDER&webserviceLogin=WEBSERVICE_LOGIN_PLACEHOLDER&password=WEBSERVICE_PASSWORD_PLACEHOLDER&webservicePassword=WEBSERVICE_PASSWORD_PLACEHOLDER");
-                        request.Method = HttpMethod.Get;
+                        request.RequestUri = new Uri(Global.ipPrefix + "/updatePassword/set.jsp?toolLogin=" + Uri.EscapeDataString(login ?? "") + "&tool=" + Uri.EscapeDataString(toolString ?? ""));
+                        request.Method = HttpMethod.Post;
+                        // The new password and the web-service account travel in the form body, kept out
+                        // of the address.
+                        request.Content = new FormUrlEncodedContent(new Dictionary<string, string> {
+                            { "password1", EntryPassword1.Text },
+                            { "password2", EntryPassword2.Text },
+                            { "login", "WEBSERVICE_LOGIN_PLACEHOLDER" },
+                            { "webserviceLogin", "WEBSERVICE_LOGIN_PLACEHOLDER" },
+                            { "password", "WEBSERVICE_PASSWORD_PLACEHOLDER" },
+                            { "webservicePassword", "WEBSERVICE_PASSWORD_PLACEHOLDER" }
+                        });
                         request.Headers.Add("Accept", "application/json");
 
                         System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient(new HttpClientHandler());
@@ -97,7 +115,7 @@ namespace epass
                             data2 = data2.Replace(" \n", "");
                             data2 = data2.Replace("\n", "");
 
-                            if (data2.Contains(" ") && !data2.Contains("-1"))
+                            if (data2.Contains(" ") && !data2.Split(stringSeparators, StringSplitOptions.None)[1].Contains("-1"))
                             {
                                 str1 = data2.Split(stringSeparators, StringSplitOptions.None);
                                 password = str1[0];
@@ -108,8 +126,6 @@ namespace epass
                             else
                             {
                                 values = data2;
-
-                                toDisplay = "La contraseña fue modificada correctamente.";
                             }
 
                             await Navigation.PushModalAsync(new ResetPasswordPage(toolString, svc.BackgroundObject.user.Login, svc.BackgroundObject.user.Name, toDisplay, password, values));

@@ -47,14 +47,21 @@ namespace epass
             request.Headers.Add("Accept", "text/plain");
             HttpClient httpClient = new HttpClient(new HttpClientHandler());
             httpClient.Timeout = TimeSpan.FromSeconds(60);
-            HttpResponseMessage response = await httpClient.SendAsync(request);
-            if (response.StatusCode.ToString() == System.Net.HttpStatusCode.OK.ToString())
+            try
             {
-                string result = await response.Content.ReadAsStringAsync();
-                string message = result.Contains("true") ? "La cuenta fue desbloqueada correctamente." : "ERROR: NO FUE POSIBLE DESBLOQUEAR LA CUENTA";
-                await Navigation.PushModalAsync(new UnlockPage(toolString, login, userName, message));
+                HttpResponseMessage response = await httpClient.SendAsync(request);
+                if (response.StatusCode.ToString() == System.Net.HttpStatusCode.OK.ToString())
+                {
+                    string result = await response.Content.ReadAsStringAsync();
+                    string message = result.Contains("true") ? "La cuenta fue desbloqueada correctamente." : "ERROR: NO FUE POSIBLE DESBLOQUEAR LA CUENTA";
+                    await Navigation.PushModalAsync(new UnlockPage(toolString, login, userName, message));
+                }
+                else
+                {
+                    await DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
+                }
             }
-            else
+            catch (Exception)
             {
                 await DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
             }

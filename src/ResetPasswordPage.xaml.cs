@@ -45,6 +45,7 @@ namespace epass
             {
                 ticketNumberInScreen.IsVisible = true;
                 ticketNumberInScreen.Text = "Ticket: " + ticketNumber;
+                passwordInScreen.Text = password;
             }
             else
             {
@@ -59,7 +60,7 @@ namespace epass
         /// <summary>
         /// Take the user to the main menu once the events succeeded.
         /// </summary>
-        private void BtnContinueRP_Clicked(object sender, EventArgs args)
+        private async void BtnContinueRP_Clicked(object sender, EventArgs args)
         {
             if (Global.auxClientApple.ToLower().Equals("demo") && !Global.ipPrefix.ToLower().Contains("midenex"))
             {
@@ -69,7 +70,7 @@ namespace epass
             {
                 BtnContinueRP.IsEnabled = false;
                 // Requires svc.BackgroundObject.user to be set, unlike the demo branch.
-                Navigation.PushModalAsync(new IndexPage(toolString, svc.BackgroundObject.user.Login, svc.BackgroundObject.user.Name));
+                await Navigation.PushModalAsync(new IndexPage(toolString, svc.BackgroundObject.user.Login, svc.BackgroundObject.user.Name));
                 BtnContinueRP.IsEnabled = true;
             }
         }

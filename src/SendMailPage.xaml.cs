@@ -28,7 +28,16 @@ namespace epass
 
         async void BtnSendMail_Clicked(object sender, EventArgs args)
         {
-            await  sendMailWithPassword();
+            try
+            {
+                await  sendMailWithPassword();
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
+                actInd.IsRunning = false;
+                BtnSendMail.IsEnabled = true;
+            }
         }
         public async Task sendMailWithPassword() {
 			actInd.IsRunning = true;

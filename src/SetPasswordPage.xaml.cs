@@ -48,15 +48,22 @@ namespace epass
                 request.Headers.Add("Accept", "text/plain");
                 HttpClient httpClient = new HttpClient(new HttpClientHandler());
                 httpClient.Timeout = TimeSpan.FromSeconds(60);
-                HttpResponseMessage response = await httpClient.SendAsync(request);
-                string result = await response.Content.ReadAsStringAsync();
-                if (response.StatusCode.ToString() == System.Net.HttpStatusCode.OK.ToString() && result.Contains("validate:true"))
+                try
                 {
-                    await Navigation.PushModalAsync(new IndexPage(toolString, BackgroundObject.user.Login, BackgroundObject.user.Name));
+                    HttpResponseMessage response = await httpClient.SendAsync(request);
+                    string result = await response.Content.ReadAsStringAsync();
+                    if (response.StatusCode.ToString() == System.Net.HttpStatusCode.OK.ToString() && result.Contains("validate:true"))
+                    {
+                        await Navigation.PushModalAsync(new IndexPage(toolString, BackgroundObject.user.Login, BackgroundObject.user.Name));
+                    }
+                    else
+                    {
+                        await DisplayAlert("ERROR de CONTRASEÑA", "CONTRASEÑA INCORRECTA", "OK");
+                    }
                 }
-                else
+                catch (Exception)
                 {
-                    await DisplayAlert("ERROR de CONTRASEÑA", "CONTRASEÑA INCORRECTA", "OK");
+                    await DisplayAlert("AVISO", "Ocurrió un error, reintente más tarde", "OK");
                 }
             }
 

@@ -1,5 +1,7 @@
 // Stand-in for the ePass web service (a server that commands the company's directories and
 // mail): every path and rule of shared/service.md, computed from its data and from what it is sent.
+// /updatePassword/set.jsp takes its passwords and creds as a POST form, as ChangePasswordPage sends
+// them.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -161,11 +163,11 @@ namespace epass.Service
                         ServiceUser user = Find(query["toolLogin"], tool);
                         return user != null && !user.Locked ? "true" : "false";
                     }
-                case "GET /updatePassword/set.jsp":
+                case "POST /updatePassword/set.jsp":
                     {
                         ServiceUser user = Find(query["toolLogin"], tool);
-                        string password = query["password1"];
-                        if (user == null || password == null || password != query["password2"] || password.Length < 8)
+                        string password = form["password1"];
+                        if (user == null || password == null || password != form["password2"] || password.Length < 8)
                         {
                             status = 400;
                             return "";

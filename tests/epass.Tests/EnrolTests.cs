@@ -39,9 +39,7 @@ namespace epass.Tests
 
             Do("EntryPassword Clave2024!", "BtnContinue");
 
-            AssertAlert("AVISO");
-            Assert.IsType<EnrollSetPassword>(Top);
-            Assert.True(Top.FindByName<Button>("BtnContinue").IsEnabled);
+            AssertToldAndOfferedAgain(typeof(EnrollSetPassword), "BtnContinue");
         }
 
         [Fact]
@@ -67,9 +65,7 @@ namespace epass.Tests
 
             Do("EntryEmail raul@correo.example", "BtnContinue");
 
-            AssertAlert("AVISO");
-            Assert.IsType<EnrollSetEmail>(Top);
-            Assert.True(Top.FindByName<Button>("BtnContinue").IsEnabled);
+            AssertToldAndOfferedAgain(typeof(EnrollSetEmail), "BtnContinue");
         }
 
         [Fact]
@@ -132,9 +128,7 @@ namespace epass.Tests
                 "PickerQuestion3 Cual fue el nombre de tu primera mascota?", "Answer3 Cachupin",
                 "BtnContinue");
 
-            AssertAlert("AVISO");
-            Assert.IsType<EnrollSetQuestion>(Top);
-            Assert.True(Top.FindByName<Button>("BtnContinue").IsEnabled);
+            AssertToldAndOfferedAgain(typeof(EnrollSetQuestion), "BtnContinue");
         }
     }
 }

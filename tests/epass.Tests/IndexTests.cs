@@ -34,18 +34,31 @@ namespace epass.Tests
         }
 
         [Fact]
-        public void AGoodPasswordIsSetWithATicket()
+        public void AGoodPasswordIsSetAndShownWithATicket()
         {
             OpenIndex("jperez", "Azul", "Empanadas", "Firulais");
             Do("BtnChangePassword");
 
-            Do("EntryPassword1 NuevaClave1", "EntryPassword2 NuevaClave1", "BtnResetPassword");
+            Do("EntryPassword1 Nueva-1Clave", "EntryPassword2 Nueva-1Clave", "BtnResetPassword");
 
             Assert.IsType<ResetPasswordPage>(Top);
-            AssertText("Ticket: 1000");
-            Assert.Equal("NuevaClave1", User("jperez").Password);
+            AssertText("La contraseña fue modificada correctamente.\nNueva-1Clave\nTicket: 1000");
+            Assert.Equal("Nueva-1Clave", User("jperez").Password);
             Do("BtnContinueRP");
             Assert.IsType<IndexPage>(Top);
+        }
+
+        [Theory]
+        [InlineData(typeof(IndexPage), "BtnUnlock", "BtnUnlock")]
+        [InlineData(typeof(ChangePasswordPage), "BtnResetPassword", "BtnChangePassword", "EntryPassword1 NuevaClave1", "EntryPassword2 NuevaClave1", "BtnResetPassword")]
+        public void AServiceOutOfReachIsToldAndTheStepOfferedAgain(System.Type page, string button, params string[] commands)
+        {
+            OpenIndex("jperez", "Azul", "Empanadas", "Firulais");
+            service.Dispose();
+
+            Do(commands);
+
+            AssertToldAndOfferedAgain(page, button);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using epass.svc;
-using Xamarin.Forms;
 using Xunit;
 
 namespace epass.Tests
@@ -36,9 +35,7 @@ namespace epass.Tests
 
             Do("EntryLogin jperez", "BtnContinue");
 
-            AssertAlert("AVISO");
-            Assert.IsType<LoginPage>(Top);
-            Assert.True(Top.FindByName<Button>("BtnContinue").IsEnabled);
+            AssertToldAndOfferedAgain(typeof(LoginPage), "BtnContinue");
         }
 
         [Fact]

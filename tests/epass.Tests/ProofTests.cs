@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using epass.Classes;
@@ -49,13 +50,29 @@ namespace epass.Tests
             Assert.IsType<AuthorizatePage>(Top);
         }
 
-        [Fact]
-        public void TheDemoClientIsProvedByItsFixedAnswers()
+        [Theory]
+        [InlineData(typeof(SendMailPage), "BtnSendMail", 1, "BtnPassword", "BtnSendMail")]
+        [InlineData(typeof(SetPasswordPage), "BtnContinue", 2, "BtnPassword", "BtnSendMail", "EntryPassword otra", "BtnContinue")]
+        public void AServiceOutOfReachIsToldAndTheStepOfferedAgain(System.Type page, string button, int before, params string[] commands)
+        {
+            Login("jperez");
+            Do(commands.Take(before).ToArray());
+            service.Dispose();
+
+            Do(commands.Skip(before).ToArray());
+
+            AssertToldAndOfferedAgain(page, button);
+        }
+
+        [Theory]
+        [InlineData("BtnPassword")]
+        [InlineData("BtnSecretQuestions")]
+        public void TheDemoClientIsProvedByItsFixedAnswers(string proof)
         {
             HttpClient.DefaultProxy = new WebProxy("127.0.0.1", service.Proxy.Port);
             Start();
             Do("userClient demo ", "BtnContinue");
-            Do("BtnContinue", "BtnSecretQuestions");
+            Do("BtnContinue", proof);
 
             Answer("rojo", "pizza", "et");
 

@@ -70,6 +70,14 @@ namespace epass.Tests
             Do("BtnContinue");
         }
 
+        /// <summary>A request that could not reach the service was told, and the page's button sends again.</summary>
+        protected void AssertToldAndOfferedAgain(Type page, string button)
+        {
+            AssertAlert("AVISO");
+            Assert.IsType(page, Top);
+            Assert.True(Top.FindByName<Button>(button).IsEnabled);
+        }
+
         protected ServiceUser User(string login) => service.Data.Users.Find(user => user.Login == login);
     }
 }
