@@ -25,7 +25,7 @@ namespace epass
             this.tool = toolString;
             this.login = loginString;
 
-            if (Global.ipPrefix.ToString().Contains("midenex"))
+            if (Global.ipPrefix.Contains("midenex"))
             {
                 enrollTitleLabel.Text = "Registro de usuario ePass";
             }
@@ -45,7 +45,7 @@ namespace epass
         protected async void ExitClicked(object sender, EventArgs args)
         {
             Boolean action = false;
-            if (Global.ipPrefix.ToString().Contains("midenex"))
+            if (Global.ipPrefix.Contains("midenex"))
             {
                 action = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
 
@@ -105,7 +105,7 @@ namespace epass
                             var jsonResponseString = await content.ReadAsStringAsync();
                             // The "send:false" reply is matched as raw text before parsing. Any other
                             // OK body must be a JSON array of objects, or parsing and the cast throw.
-                            if (jsonResponseString.ToString().Contains("send:false"))
+                            if (jsonResponseString.Contains("send:false"))
                             {
                                 DisplayAlert("ERROR", "EL USUARIO NO SE ENCUENTRA EN LA HERRAMIENTA", "OK");
                             }

@@ -46,7 +46,7 @@ namespace epass
 			login = loginString;
 
 			// The title depends only on whether the server prefix contains "midenex".
-			if (Global.ipPrefix.ToString().Contains ("midenex")) {
+			if (Global.ipPrefix.Contains ("midenex")) {
 				enrollTitleLabel.Text = "Registro de usuario ePass";
 			} else {
 				enrollTitleLabel.Text = "Paso 1 de 3 del registro en ePass";
@@ -71,7 +71,7 @@ namespace epass
 
             bool answer = false;
 
-			if (Global.ipPrefix.ToString().Contains ("midenex")) {
+			if (Global.ipPrefix.Contains ("midenex")) {
 				var answer1 = await DisplayAlert ("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
 				answer = answer1;
 

@@ -42,7 +42,7 @@ namespace epass
 
 			// When the server prefix contains this marker, a different title and logout prompt are
 			// shown.
-			if(Global.ipPrefix.ToString().Contains("midenex")) {
+			if(Global.ipPrefix.Contains("midenex")) {
 				this.enrollTitleLabel.Text = "Registro de usuario ePass";
 			} else {
 				this.enrollTitleLabel.Text = "Paso 3 de 3 del registro en ePass";
@@ -228,11 +228,11 @@ namespace epass
 			if(!selectedQuestion1.Equals("Seleccione una opción")){
 				// Only Text.Length does any real checking here, so an answer made only of spaces
 				// still passes.
-				if(Answer1!=null && ((string)Answer1.ToString())!=string.Empty && Answer1.Text.Length>0 && !((string)Answer1.ToString()).Equals("") ){
+				if(Answer1!=null && Answer1.ToString()!=string.Empty && Answer1.Text.Length>0 && !Answer1.ToString().Equals("") ){
 					if(!selectedQuestion2.Equals("Seleccione una opción")){
-						if(Answer2!=null && ((string)Answer2.ToString())!=string.Empty && Answer2.Text.Length>0 && !((string)Answer2.ToString()).Equals("") ){
+						if(Answer2!=null && Answer2.ToString()!=string.Empty && Answer2.Text.Length>0 && !Answer2.ToString().Equals("") ){
 							if(!selectedQuestion3.Equals("Seleccione una opción")){
-								if(Answer3!=null && ((string)Answer3.ToString())!=string.Empty  && Answer3.Text.Length>0 && !((string)Answer3.ToString()).Equals("")){
+								if(Answer3!=null && Answer3.ToString()!=string.Empty  && Answer3.Text.Length>0 && !Answer3.ToString().Equals("")){
 									isValid = true;
 								} else {
 									DisplayAlert("ERROR", "CAMPO DE RESPUESTA 3 VACÍO", "OK");
@@ -317,7 +317,7 @@ namespace epass
 		
 		protected async void ExitClicked(object sender, EventArgs args) {
 			bool isLogout = false;
-			if(Global.ipPrefix.ToString().Contains("midenex")) {
+			if(Global.ipPrefix.Contains("midenex")) {
 				bool uac = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
 				isLogout = uac;
 			} else {

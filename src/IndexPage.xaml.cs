@@ -76,7 +76,7 @@ namespace epass
         protected async void ExitClicked(object sender, EventArgs args)
         {
             bool answer = false;
-            if (Global.ipPrefix.ToString().Contains("midenex"))
+            if (Global.ipPrefix.Contains("midenex"))
             {
                 answer = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
             }

@@ -95,7 +95,7 @@ namespace epass
                 var responseText = await response.Content.ReadAsStringAsync();
                 // Any body containing "true" anywhere counts as unlocked; a timeout after 60
                 // seconds or a network error throws instead of returning false.
-                if (responseText.ToString().Contains("true"))
+                if (responseText.Contains("true"))
                 {
                     return true;
                 }
@@ -114,7 +114,7 @@ namespace epass
         {
             bool logout = false;
 
-            if(Global.ipPrefix.ToString().Contains("midenex"))
+            if(Global.ipPrefix.Contains("midenex"))
             {
                 logout = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
             } 

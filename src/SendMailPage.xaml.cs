@@ -81,7 +81,7 @@ namespace epass
 		protected async void ExitClicked(object sender, EventArgs args)
 		{
 			bool isOk=false;
-			if (Global.ipPrefix.ToString().Contains("midenex"))
+			if (Global.ipPrefix.Contains("midenex"))
 			{
 				bool res = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
 				isOk = res;

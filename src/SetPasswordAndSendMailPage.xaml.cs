@@ -96,7 +96,7 @@ namespace epass
 
             var res = false;
             // This match is case-sensitive, unlike the demo checks.
-            if (Global.ipPrefix.ToString().Contains("midenex"))
+            if (Global.ipPrefix.Contains("midenex"))
             {
                 res = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
             }

@@ -63,7 +63,7 @@ namespace epass
         {
             // cerrando la sesion de la aplicacion
             bool answer = false;
-            if (Global.ipPrefix.ToString().Contains("sura"))
+            if (Global.ipPrefix.Contains("sura"))
             {
                 answer = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
             }
