@@ -75,9 +75,7 @@ namespace epass
 
             string[] stringSeparators = new string[] { " " };
 
-            string toDisplay = "";
-
-            toDisplay = "ERROR: NO FUE POSIBLE REALIZAR EL RESETEO DE LA APLICACION";
+            string toDisplay = "ERROR: NO FUE POSIBLE REALIZAR EL RESETEO DE LA APLICACION";
 
             if (EntryPassword1 != null && EntryPassword1.ToString() != String.Empty && EntryPassword1.Text.Length > 0 && !(EntryPassword1.ToString().Equals("")))
             {
@@ -108,16 +106,15 @@ namespace epass
                         if (response.StatusCode.ToString() == HttpStatusCode.OK.ToString())
                         {
                             var content = response.Content;
-                            var data = await content.ReadAsStringAsync();
-                            string data2 = data;
+                            string data = await content.ReadAsStringAsync();
 
-                            data2 = data2.Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
-                            data2 = data2.Replace(" \n", "");
-                            data2 = data2.Replace("\n", "");
+                            data = data.Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
+                            data = data.Replace(" \n", "");
+                            data = data.Replace("\n", "");
 
-                            if (data2.Contains(" ") && !data2.Split(stringSeparators, StringSplitOptions.None)[1].Contains("-1"))
+                            if (data.Contains(" ") && !data.Split(stringSeparators, StringSplitOptions.None)[1].Contains("-1"))
                             {
-                                str1 = data2.Split(stringSeparators, StringSplitOptions.None);
+                                str1 = data.Split(stringSeparators, StringSplitOptions.None);
                                 password = str1[0];
                                 values = str1[1];
 
@@ -125,7 +122,7 @@ namespace epass
                             }
                             else
                             {
-                                values = data2;
+                                values = data;
                             }
 
                             await Navigation.PushModalAsync(new ResetPasswordPage(toolString, svc.BackgroundObject.user.Login, svc.BackgroundObject.user.Name, toDisplay, password, values));
@@ -148,9 +145,7 @@ namespace epass
 
         protected async void ExitClicked(object sender, EventArgs args)
         {
-            bool exit = false;
-            bool answerExit = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
-            exit = answerExit;
+            bool exit = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
 
             if (exit)
             {

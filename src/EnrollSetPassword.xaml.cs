@@ -72,12 +72,10 @@ namespace epass
             bool answer = false;
 
 			if (Global.ipPrefix.Contains ("midenex")) {
-				var answer1 = await DisplayAlert ("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
-				answer = answer1;
+				answer = await DisplayAlert ("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
 
             } else {
-				var answer1 = await DisplayAlert ("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
-				answer = answer1;
+				answer = await DisplayAlert ("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
 			}
 			if (answer) {
 				await Navigation.PushModalAsync(new MainPage ());
@@ -105,9 +103,7 @@ namespace epass
 			if (response.StatusCode.ToString () == HttpStatusCode.OK.ToString()) {
 
 				HttpContent content = response.Content;
-				var buffer = await content.ReadAsStringAsync();
-
-				string stringReceived = buffer.ToString ();
+				string stringReceived = await content.ReadAsStringAsync();
 				// No password is sent here. Any 200 reply containing "email" leads to the email
 				// step, and every other 200 reply leads to the question step.
 				if (stringReceived.Contains ("email")) {
@@ -158,9 +154,7 @@ namespace epass
 					if (response.StatusCode.ToString () == HttpStatusCode.OK.ToString()) {
 					
 						HttpContent content = response.Content;
-						var buffer = await content.ReadAsStringAsync();
-
-						string stringReceived = buffer.ToString ();
+						string stringReceived = await content.ReadAsStringAsync();
 						// Error markers are checked before "email" and "question", so a reply with an
 						// error marker never navigates. A reply matching none of them leaves the user
 						// on this page.

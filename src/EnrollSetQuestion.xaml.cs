@@ -83,9 +83,8 @@ namespace epass
 
 				if (response.StatusCode.ToString() == HttpStatusCode.OK.ToString())
 				{
-					var jsonD = response.Content.ReadAsStringAsync();
-					string jsonD2 = await jsonD;
-					JArray json = JArray.Parse(jsonD2);
+					string jsonString = await response.Content.ReadAsStringAsync();
+					JArray json = JArray.Parse(jsonString);
 
 					// This literal must match the checks in the QuestionSelected handlers and
 					// ButtonClicked, which treat it as "nothing chosen".
@@ -277,15 +276,13 @@ namespace epass
 					HttpResponseMessage response = await httpClient.SendAsync(message);
 				
 					if (response.StatusCode.ToString() == HttpStatusCode.OK.ToString()){
-						var jsonD = response.Content.ReadAsStringAsync();
-						string jsonD2 = await jsonD;
-						string jsonD3 = jsonD2.ToString();
+						string jsonString = await response.Content.ReadAsStringAsync();
 						// The server can reply 200 with "load:false" in the body to report failure.
 						// Any other body is parsed as a JSON array of user objects.
-						if (jsonD3.Contains ("load:false")) {
+						if (jsonString.Contains ("load:false")) {
 							DisplayAlert ("ERROR", "SE PRODUJO UN ERROR AL CARGAR LAS PREGUNTAS Y LAS RESPUESTAS SECRETAS", "OK");
 						} else {
-							JArray json = JArray.Parse (jsonD2);
+							JArray json = JArray.Parse (jsonString);
 
 							// If the array holds several objects, the last one becomes the stored
 							// user.
@@ -318,11 +315,9 @@ namespace epass
 		protected async void ExitClicked(object sender, EventArgs args) {
 			bool isLogout = false;
 			if(Global.ipPrefix.Contains("midenex")) {
-				bool uac = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
-				isLogout = uac;
+				isLogout = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
 			} else {
-				bool uac2 = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
-				isLogout = uac2;
+				isLogout = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
 			}
 			// Cancelling the prompt leaves the user on this page.
 			if(isLogout){

@@ -67,8 +67,7 @@ namespace epass
             client.Timeout = TimeSpan.FromSeconds(60);
 
             HttpResponseMessage response = await client.SendAsync(request);
-            var aux = response.StatusCode.ToString();
-            if (aux == System.Net.HttpStatusCode.OK.ToString())
+            if (response.StatusCode.ToString() == System.Net.HttpStatusCode.OK.ToString())
             {
                 HttpContent content = response.Content;
                 var content2 = await content.ReadAsStringAsync();

@@ -42,7 +42,6 @@ namespace epass
         public async Task sendMailWithPassword() {
 			actInd.IsRunning = true;
 			BtnSendMail.IsEnabled = false;
-            String result = "";
 
             HttpRequestMessage request = new HttpRequestMessage();
             request.RequestUri = new Uri(Global.ipPrefix + "/setPasswordAndSendEmail/index.jsp?toolLogin=" + Uri.EscapeDataString(BackgroundObject.user.Login) + "&tool=" + Uri.EscapeDataString(toolString) + "&login=" + Uri.EscapeDataString(Global.ePassLogin) + "&webserviceLogin=" + Uri.EscapeDataString(Global.ePassLogin) + "&password="+ Uri.EscapeDataString(Global.ePassPassword) + "&webservicePassword="+ Uri.EscapeDataString(Global.ePassPassword));
@@ -50,14 +49,12 @@ namespace epass
             request.Headers.Add("Accept", "text/plain");
             HttpClient httpClient = new HttpClient(new HttpClientHandler());
             httpClient.Timeout = TimeSpan.FromSeconds(60);
-            HttpResponseMessage response;
-            response = await httpClient.SendAsync(request);
+            HttpResponseMessage response = await httpClient.SendAsync(request);
             if (response.StatusCode.ToString() == System.Net.HttpStatusCode.OK.ToString())
             {
                 var content = response.Content;
-                var json = await content.ReadAsStringAsync();
-                string stringObjectResp = (string)json;
-                if (stringObjectResp.Contains("sendmail:true"))
+                string result = await content.ReadAsStringAsync();
+                if (result.Contains("sendmail:true"))
                 {
                     await Navigation.PushModalAsync(new SetPasswordPage(toolString));
                     actInd.IsRunning = false;
@@ -83,12 +80,10 @@ namespace epass
 			bool isOk=false;
 			if (Global.ipPrefix.Contains("midenex"))
 			{
-				bool res = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
-				isOk = res;
+				isOk = await DisplayAlert("Cerrar sesión", "¿Desea cerrar su sesión?", "OK", "cancel");
 			}
 			else {
-				bool res = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
-				isOk = res;
+				isOk = await DisplayAlert("Mensaje", "Esta por desloguearse, ¿está seguro que desea hacerlo?", "OK", "cancel");
 			}
 
 
