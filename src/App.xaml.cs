@@ -19,8 +19,8 @@ namespace epass
             double height = Math.Pow(screenHeight, 2);
             // Units follow screenWidth and screenHeight: 480 by 640 gives exactly 800, which opens
             // the large page.
-            double diagonalInches = Math.Sqrt(width + height);
-            if (diagonalInches < 800)
+            double diagonal = Math.Sqrt(width + height);
+            if (diagonal < 800)
             {
                 MainPage = new NavigationPage(new DomainAndVersionValidatePage());
             }

@@ -70,8 +70,8 @@ namespace epass
         private async Task ValidatePassword()
         {
             String password = "";
-            String[] str1;
-            String values = "-1";
+            String[] parts;
+            String ticketNumber = "-1";
 
             string[] stringSeparators = new string[] { " " };
 
@@ -114,18 +114,18 @@ namespace epass
 
                             if (data.Contains(" ") && !data.Split(stringSeparators, StringSplitOptions.None)[1].Contains("-1"))
                             {
-                                str1 = data.Split(stringSeparators, StringSplitOptions.None);
-                                password = str1[0];
-                                values = str1[1];
+                                parts = data.Split(stringSeparators, StringSplitOptions.None);
+                                password = parts[0];
+                                ticketNumber = parts[1];
 
                                 toDisplay = "La contraseña fue modificada correctamente.";
                             }
                             else
                             {
-                                values = data;
+                                ticketNumber = data;
                             }
 
-                            await Navigation.PushModalAsync(new ResetPasswordPage(toolString, svc.BackgroundObject.user.Login, svc.BackgroundObject.user.Name, toDisplay, password, values));
+                            await Navigation.PushModalAsync(new ResetPasswordPage(toolString, svc.BackgroundObject.user.Login, svc.BackgroundObject.user.Name, toDisplay, password, ticketNumber));
                         }
                         else
                         {

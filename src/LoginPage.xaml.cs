@@ -70,28 +70,28 @@ namespace epass
             if (response.StatusCode.ToString() == System.Net.HttpStatusCode.OK.ToString())
             {
                 HttpContent content = response.Content;
-                var content2 = await content.ReadAsStringAsync();
+                var body = await content.ReadAsStringAsync();
 
-                if (content2.Contains("FINISHED_EPASS_TOOL_LOGIN_NOT_EXISTS_AT_ALL"))
+                if (body.Contains("FINISHED_EPASS_TOOL_LOGIN_NOT_EXISTS_AT_ALL"))
                 {
                     await DisplayAlert("AVISO", "SI EL USUARIO SE ENCUENTRA REGISTRADO EN NUESTRA BASE DE DATOS, SE LE ENVIARÁ UN MAIL AL CORREO REGISTRADO.", "OK");
                     return;
                 }
-                else if (content2.Contains("FINISHED_EPASS_TOOL_LOGIN_ERROR"))
+                else if (body.Contains("FINISHED_EPASS_TOOL_LOGIN_ERROR"))
                 {
                     await DisplayAlert("ERROR DE USUARIO", "USUARIO INVALIDO", "OK");
                     return;
                 }
-                else if (content2.Contains("FINISHED_EPASS_TOOL_LOGIN_DISABLED"))
+                else if (body.Contains("FINISHED_EPASS_TOOL_LOGIN_DISABLED"))
                 {
                     await DisplayAlert("ERROR DE USUARIO", "EL USUARIO NO ESTA HABILITADO EN LA HERRAMIENTA", "OK");
                     return;
                 }
-                else if (content2.Contains("FINISHED_EPASS_TOOL_CONNECT_ERROR"))
+                else if (body.Contains("FINISHED_EPASS_TOOL_CONNECT_ERROR"))
                 {
                     return;
                 }
-                else if (content2.Contains("FINISHED_EPASS_TOOL_LOGIN_NOT_EXIST")) //USUARIO TEMPORAL
+                else if (body.Contains("FINISHED_EPASS_TOOL_LOGIN_NOT_EXIST")) //USUARIO TEMPORAL
                 {
                     Global.userTemporaryEnrollList.Add(EntryLogin.Text);
                     Navigation.PushModalAsync(new EnrollSetPassword(toolString, EntryLogin.Text));
@@ -99,7 +99,7 @@ namespace epass
                 }
                 else
                 {
-                    JArray userJson = JArray.Parse(content2);
+                    JArray userJson = JArray.Parse(body);
                     foreach (JObject json in userJson)
                     {
                         BackgroundObject.user = epass.Factories.UserFactory.getObject(json);

@@ -63,9 +63,9 @@ namespace epass
                 var jsonString = await content.ReadAsStringAsync();
 
 
-                JArray jsonObject = JArray.Parse(jsonString);
+                JArray jsonArray = JArray.Parse(jsonString);
                 string item = "";
-                foreach (JObject objectTool in jsonObject)
+                foreach (JObject objectTool in jsonArray)
                 {
                     // Every array element must be an object with a "name" field. After the loop,
                     // item holds the last name, which is the only tool when exactly one exists.

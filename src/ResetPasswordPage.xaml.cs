@@ -77,17 +77,17 @@ namespace epass
 
         private async Task<bool> validateUserIsLock()
         {
-            var httpWebRequest = new System.Net.Http.HttpRequestMessage();
+            var request = new System.Net.Http.HttpRequestMessage();
             // Login and tool are escaped so spaces or '&' cannot split the query; null becomes an
             // empty value.
-            httpWebRequest.RequestUri = new Uri(Global.ipPrefix + "/user/isUnlock.jsp?toolLogin=" 
+            request.RequestUri = new Uri(Global.ipPrefix + "/user/isUnlock.jsp?toolLogin=" 
                 + Uri.EscapeDataString(svc.BackgroundObject.user.Login ?? "") + "&tool=" + Uri.EscapeDataString(toolString ?? "") 
                 + "&login=YOUR_WEBSERVICE_LOGIN&webserviceLogin=YOUR_WEBSERVICE_LOGIN&password=YOUR_WEBSERVICE_PASSWORD&webservicePassword=YOUR_WEBSERVICE_PASSWORD");
-            httpWebRequest.Method = System.Net.Http.HttpMethod.Post;
-            httpWebRequest.Headers.Add("Accept", "text/plain");
+            request.Method = System.Net.Http.HttpMethod.Post;
+            request.Headers.Add("Accept", "text/plain");
             var httpClient = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler());
             httpClient.Timeout = TimeSpan.FromSeconds(60);
-            System.Net.Http.HttpResponseMessage response = await httpClient.SendAsync(httpWebRequest);
+            System.Net.Http.HttpResponseMessage response = await httpClient.SendAsync(request);
             // Comparing enum names matches only status 200; any other status, even another 2xx,
             // returns false.
             if (response.StatusCode.ToString().Equals(System.Net.HttpStatusCode.OK.ToString()))
