@@ -37,7 +37,6 @@ namespace epass {
 				Device.BeginInvokeOnMainThread (() => {
 					Navigation.PushModalAsync (new LoginPage ("Directorio Activo", false));
 				});
-				return;
 			} else {
 				Global.auxClientApple = "";
 			}
@@ -145,7 +144,8 @@ namespace epass {
 						Navigation.PushModalAsync (new MainPage ());
 					}
 				} else if (Global.page.Equals ("login")) {
-					Device.BeginInvokeOnMainThread (() => { Navigation.PushModalAsync (new LoginPage (Global.tool, false)); });
+					// Pushed only when no page stands above this one: the demo has already opened its login.
+					Device.BeginInvokeOnMainThread (() => { if (Navigation.ModalStack.Count == 0) Navigation.PushModalAsync (new LoginPage (Global.tool, false)); });
 				} else {
 					Navigation.PushModalAsync (new MainPage ());
 				}

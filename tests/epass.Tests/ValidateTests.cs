@@ -77,6 +77,8 @@ namespace epass.Tests
             Assert.IsType<LoginPage>(Top);
             AssertText("Directorio Activo");
             Assert.Single(host.App.MainPage.Navigation.ModalStack);
+            string[] lines = File.ReadAllLines(Path.Combine(home, "DomainData.txt"));
+            Assert.Equal("http://demo-server.example:8080/ePass3/webService", lines[0]);
         }
     }
 }
